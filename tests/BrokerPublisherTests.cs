@@ -33,8 +33,9 @@ namespace Solrevia.ApplicationBlocks.Broker.Tests
 
             Assert.Equal("POST", method);
             Assert.Equal("application/soap+xml; charset=utf-8", contentType);
+            XNamespace soap = "http://www.w3.org/2003/05/soap-envelope";
             XNamespace mq = "http://services.solrevia.pt/broker";
-            XElement brokerMessage = XDocument.Parse(body).Root.Element(XName.Get("Body", "http://www.w3.org/2003/05/soap-envelope"))
+            XElement brokerMessage = XDocument.Parse(body).Element(soap + "Envelope").Element(soap + "Body")
                 .Element(mq + "Publish").Element(mq + "BrokerMessage");
             Assert.Equal("orders", brokerMessage.Element(mq + "DestinationName").Value);
             Assert.Equal(message, brokerMessage.Element(mq + "TextPayload").Value);
